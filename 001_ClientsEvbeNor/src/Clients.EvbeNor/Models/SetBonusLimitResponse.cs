@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace Clients.EvbeNor.Models
+{
+    public class SetBonusLimitResponse : ResponseBase
+    {
+    }
+}
