@@ -14,5 +14,6 @@ namespace Plugin.Extension
         public const string ProjectName = "iiko-bit";
         public const string SourceName = "plugin";
         public const string PluginName = "Plugin.EvbeNor";
+        public const int PluginPort = 8099;
     }
 }

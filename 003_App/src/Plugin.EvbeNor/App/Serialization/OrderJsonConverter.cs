@@ -227,7 +227,7 @@ namespace Plugin.EvbeNor.App.Serialization
                 var billCode = token?["BillCode"]?.ToString() ?? string.Empty;
                 var isBonusesSpend = token?["IsBonusesSpend"]?.ToObject<bool>() ?? false;
                 var phoneLog = token?["Phone"]?.ToString() ?? string.Empty;
-                var paymentLimitMaxSum = token?["PaymentLimit"]?["MaxSum"]?.ToObject<decimal?>();
+                var paymentLimitMaxSum = token?["PaymentLimit"]?["maxSum"]?.ToObject<decimal?>();
                 var sb = new StringBuilder();
 
                 if (order is IDeliveryOrder deliveryOrder)

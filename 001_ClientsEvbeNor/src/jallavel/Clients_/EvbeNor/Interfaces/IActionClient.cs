@@ -11,12 +11,12 @@ namespace Clients.EvbeNor.Interfaces
         /// <summary>
         /// Бонусные баллы списаны
         /// </summary>
-        Subject<(Guid orderId, Guid transactionId)> OnBonusesSpend { get; }
+        Subject<(Guid transactionId, Guid orderId)> OnBonusesSpend { get; }
 
         /// <summary>
         /// Гость зашёл
         /// </summary>
-        Subject<(Guid orderId, Guid transactionId, string errors)> OnCheckIn { get; }
+        Subject<(Guid transactionId, Guid orderId, string phone)> OnCheckIn { get; }
 
         Subject<CommandObject> OnConfirmSubscription { get; }
 

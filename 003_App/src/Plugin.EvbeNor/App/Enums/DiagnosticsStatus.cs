@@ -1,0 +1,10 @@
+namespace Plugin.EvbeNor.App.Enums
+{
+    /// <summary> Состояние пункта диагностики </summary>
+    public enum DiagnosticsStatus
+    {
+        Ok,
+        Warning,
+        Error
+    }
+}
