@@ -33,6 +33,12 @@ namespace EvbeNorServer
         /// <summary> Телефоны гостей по Id заказа. </summary>
         public ConcurrentDictionary<Guid, string> Phones { get; } = new ConcurrentDictionary<Guid, string>();
 
+        /// <summary> Строки, напечатанные сервером: запросы, сообщения web-socket, заказы. </summary>
+        public ConcurrentQueue<string> Log { get; } = new ConcurrentQueue<string>();
+
+        /// <summary> Число подписанных подключений web-socket. </summary>
+        public int Subscribed => _subscribed.Count;
+
         /// <summary> Команды message, полученные по web-socket (ответы плагина). </summary>
         public BlockingCollection<JObject> Answers { get; } = new BlockingCollection<JObject>();
 
@@ -55,7 +61,7 @@ namespace EvbeNorServer
             var order = Orders.Values.FirstOrDefault(o => (int?)o["Number"] == orderNumber);
             if (order == null)
             {
-                Console.WriteLine($"no order number {orderNumber}");
+                Print($"no order number {orderNumber}");
                 return null;
             }
 
@@ -72,7 +78,7 @@ namespace EvbeNorServer
             var sessions = _http.WebSocketServices["/cable"].Sessions;
             foreach (var id in _subscribed.Keys)
                 sessions.SendTo(frame, id);
-            Console.WriteLine($"WS -> {frame}");
+            Print($"WS -> {frame}");
             return transactionId;
         }
 
@@ -82,7 +88,7 @@ namespace EvbeNorServer
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
             var path = request.Url.AbsolutePath;
-            Console.WriteLine($"{request.HttpMethod} {path} {body}");
+            Print($"{request.HttpMethod} {path} {body}");
 
             var (status, answer) = request.Headers["Authorization"] == _token
                 ? Route(request.HttpMethod, path, string.IsNullOrEmpty(body) ? new JObject() : JObject.Parse(body))
@@ -104,7 +110,7 @@ namespace EvbeNorServer
                     Phones[id] = (string)body["phone"];
                 else
                     order["Status"] = "Deleted";
-                Console.WriteLine($"order {order["Number"]} {id}: {match.Groups[2].Value} {body["phone"]}");
+                Print($"order {order["Number"]} {id}: {match.Groups[2].Value} {body["phone"]}");
                 return (200, new JObject { ["success"] = true });
             }
 
@@ -113,7 +119,7 @@ namespace EvbeNorServer
                 case "/api/v1/plugins/connect":
                     var key = RandomString(32) + ":" + RandomString(16);
                     var credentials = new JObject { ["login"] = body["pluginAddress"], ["password"] = RandomString(12) };
-                    Console.WriteLine($"connect: login {credentials["login"]}, password {credentials["password"]}");
+                    Print($"connect: login {credentials["login"]}, password {credentials["password"]}");
                     var encrypted = Cryptography.Encrypt(credentials.ToString(Formatting.None), key.Split(':')[0], key.Split(':')[1]);
                     return (200, new JObject { ["success"] = true, ["key"] = key, ["credentials"] = encrypted });
 
@@ -137,7 +143,7 @@ namespace EvbeNorServer
                     if (!Orders.TryGetValue((Guid?)body["order_id"] ?? Guid.Empty, out var limited))
                         return (404, Errors($"Order {body["order_id"]} not found"));
                     limited["MaxSum"] = body["max_sum"];
-                    Console.WriteLine($"order {limited["Number"]}: max_sum {body["max_sum"]}");
+                    Print($"order {limited["Number"]}: max_sum {body["max_sum"]}");
                     return (200, new JObject { ["success"] = true });
             }
 
@@ -147,8 +153,14 @@ namespace EvbeNorServer
         private void KeepOrder(JObject order)
         {
             Orders[(Guid)order["Id"]] = order;
-            Console.WriteLine($"order {order["Number"]} {order["Id"]}: ResultSum {order["ResultSum"]}, Phone {order["Phone"]}, BillCode {order["BillCode"]}, " +
+            Print($"order {order["Number"]} {order["Id"]}: ResultSum {order["ResultSum"]}, Phone {order["Phone"]}, BillCode {order["BillCode"]}, " +
                               $"IsBonusesSpend {order["IsBonusesSpend"]}, PaymentLimit {order["PaymentLimit"]?.ToString(Formatting.None)}");
+        }
+
+        private void Print(string line)
+        {
+            Console.WriteLine(line);
+            Log.Enqueue(line);
         }
 
         private static JObject Errors(string error) => new JObject { ["success"] = false, ["errors"] = new JArray(error) };
@@ -171,7 +183,7 @@ namespace EvbeNorServer
             {
                 if (Context.QueryString["token"] != Server._token)
                 {
-                    Console.WriteLine("WS: wrong token, closed");
+                    Server.Print("WS: wrong token, closed");
                     Context.WebSocket.Close(CloseStatusCode.Normal, "Unauthorized");
                     return;
                 }
@@ -181,7 +193,7 @@ namespace EvbeNorServer
 
             protected override void OnMessage(MessageEventArgs e)
             {
-                Console.WriteLine($"WS <- {e.Data}");
+                Server.Print($"WS <- {e.Data}");
                 var frame = JObject.Parse(e.Data);
                 if ((string)frame["command"] == "subscribe")
                 {
@@ -191,7 +203,7 @@ namespace EvbeNorServer
                 else if ((string)frame["command"] == "message")
                 {
                     var data = JObject.Parse((string)frame["data"]);
-                    Console.WriteLine($"WS answer: {data["action"]} {data["args"]?.ToString(Formatting.None)} {data["error_message"]}");
+                    Server.Print($"WS answer: {data["action"]} {data["args"]?.ToString(Formatting.None)} {data["error_message"]}");
                     Server.Answers.Add(data);
                 }
             }
