@@ -117,11 +117,11 @@ namespace EvbeNorServer
             switch (path)
             {
                 case "/api/v1/plugins/connect":
-                    var key = RandomString(32) + ":" + RandomString(16);
+                    var (aesKey, aesIv) = (RandomString(32), RandomString(16));
                     var credentials = new JObject { ["login"] = body["pluginAddress"], ["password"] = RandomString(12) };
                     Print($"connect: login {credentials["login"]}, password {credentials["password"]}");
-                    var encrypted = Cryptography.Encrypt(credentials.ToString(Formatting.None), key.Split(':')[0], key.Split(':')[1]);
-                    return (200, new JObject { ["success"] = true, ["key"] = key, ["credentials"] = encrypted });
+                    var encrypted = Cryptography.Encrypt(credentials.ToString(Formatting.None), aesKey, aesIv);
+                    return (200, new JObject { ["success"] = true, ["key"] = aesKey + ":" + aesIv, ["credentials"] = encrypted });
 
                 case "/api/v1/plugins/disconnect":
                     return (200, true);
@@ -154,7 +154,7 @@ namespace EvbeNorServer
         {
             Orders[(Guid)order["Id"]] = order;
             Print($"order {order["Number"]} {order["Id"]}: ResultSum {order["ResultSum"]}, Phone {order["Phone"]}, BillCode {order["BillCode"]}, " +
-                              $"IsBonusesSpend {order["IsBonusesSpend"]}, PaymentLimit {order["PaymentLimit"]?.ToString(Formatting.None)}");
+                  $"IsBonusesSpend {order["IsBonusesSpend"]}, PaymentLimit {order["PaymentLimit"]?.ToString(Formatting.None)}");
         }
 
         private void Print(string line)
