@@ -7,6 +7,8 @@ using Clients.EvbeNor.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.EvbeNor.App.Serialization;
+using Plugin.Extension;
+using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Host;
@@ -97,6 +99,22 @@ namespace Plugin.EvbeNor.Tests
 
             Assert.Equal(150, _server.Orders.Count);
             Assert.Equal(2, _server.Log.Count(line => line.StartsWith("POST /api/v2/plugins/bulk_orders")));
+        }
+
+        [Fact]
+        public void AFailedBulkSendIsReportedAndLoggedAsFailed()
+        {
+            var log = new RecordingLog();
+            PluginContext.Log = log;
+            _settings.AuthToken = "wrong";
+            new OrdersClient(new LoggerConfiguration().WriteTo.IikoSink().CreateLogger(), _settings, new JsonSerializerSettings())
+                .SetOrderGroups(new[] { new Order { Number = 1 } }, _host);
+
+            Assert.Contains(log.Lines, line => line.StartsWith("Error Групповая отправка не удалась: [\"Unauthorized: wrong token\"]"));
+            Assert.DoesNotContain(log.Lines, line => line.Contains("прошла успешно"));
+
+            _server.Stop();
+            Assert.False(_orders.SetOrders(new[] { new Order { Number = 1 } }, _host).IsSuccess);
         }
 
         [Fact]

@@ -105,7 +105,12 @@ namespace Clients.EvbeNor.Clients
             try
             {
                 var grouped = orders.Select((value, index) => new { grouper = index / 99, value }).GroupBy(x => x.grouper, x => x.value, (k, g) => g.ToArray()).ToList();
-                grouped.ForEach(group => SetOrders(group, operationService, quietSync, trackDiscrepancy));
+                grouped.ForEach(group =>
+                {
+                    var response = SetOrders(group, operationService, quietSync, trackDiscrepancy);
+                    if (!response.IsSuccess)
+                        Logger.Error("Групповая отправка не удалась: {@Errors}. Не отправлены заказы: {@Orders}", response.Errors, group.Select(item => new { orderId = item.Id, item.Number }));
+                });
             }
             catch (Exception exception)
             {
@@ -130,11 +135,14 @@ namespace Clients.EvbeNor.Clients
 
                 var request = new RestRequest(ApiBulkOrdersPath, Method.Post).AddJsonBody(new { quietSync, trackDiscrepancy, orders, phones }, "application/json");
 
-                var data = RestClient.Execute<SetOrdersResponse>(request).Data;
+                var response = RestClient.Execute<SetOrdersResponse>(request);
+
+                if (response.Data?.IsSuccess != true)
+                    return response.Data ?? new SetOrdersResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
 
                 Logger.Information("Групповая отправка прошла успешно. Отправлены слудующие заказы: {@Orders}", orders.Select(item => new { orderId = item.Id, item.Number }));
 
-                return data;
+                return response.Data;
             }
             catch (Exception exception)
             {
