@@ -125,6 +125,8 @@ namespace Plugin.EvbeNor.Tests
             Assert.True(_orders.SetGuest(id, "+79990001122").IsSuccess);
             Assert.Equal("+79990001122", _server.Phones[id]);
             Assert.Equal("Phone is null.", Assert.Single(_orders.SetGuest(id, " ").Errors));
+            _server.Stop();
+            Assert.NotEmpty(_orders.SetGuest(id, "+79990001122").Errors);
         }
 
         [Fact]
@@ -136,6 +138,8 @@ namespace Plugin.EvbeNor.Tests
             Assert.Equal(150m, (decimal)_server.Orders[id]["MaxSum"]);
             Assert.False(_orders.SetBonusLimit(id, 0).IsSuccess);
             Assert.NotEmpty(_orders.SetBonusLimit(id, 0).Errors);
+            _server.Stop();
+            Assert.NotEmpty(_orders.SetBonusLimit(id, 150).Errors);
         }
 
         [Fact]

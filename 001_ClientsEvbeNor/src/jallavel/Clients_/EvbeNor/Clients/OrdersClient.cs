@@ -161,7 +161,8 @@ namespace Clients.EvbeNor.Clients
                 if (!string.IsNullOrWhiteSpace(phone))
                 {
                     var request = new RestRequest(string.Format(ApiGuestPath, orderId), Method.Patch).AddJsonBody(new { phone }, "application/json");
-                    return RestClient.Execute<SetGuestResponse>(request, Logger).Data;
+                    var response = RestClient.Execute<SetGuestResponse>(request, Logger);
+                    return response.Data ?? new SetGuestResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
                 }
                 return new SetGuestResponse
                 {
@@ -186,7 +187,8 @@ namespace Clients.EvbeNor.Clients
                     return new SetBonusLimitResponse() { Errors = new ReadOnlyCollection<string>(new List<string> { "Max sum must be greater than zero" }) };
 
                 var request = new RestRequest("api/v1/plugins/orders/max_sum", Method.Post).AddJsonBody(new { order_id = orderId, max_sum = maxSum }, "application/json");
-                return RestClient.Execute<SetBonusLimitResponse>(request, Logger).Data;
+                var response = RestClient.Execute<SetBonusLimitResponse>(request, Logger);
+                return response.Data ?? new SetBonusLimitResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
             }
             catch (Exception exception)
             {
