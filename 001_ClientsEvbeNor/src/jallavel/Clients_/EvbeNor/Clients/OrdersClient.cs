@@ -138,7 +138,7 @@ namespace Clients.EvbeNor.Clients
                 var response = RestClient.Execute<SetOrdersResponse>(request);
 
                 if (response.Data?.IsSuccess != true)
-                    return response.Data ?? new SetOrdersResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
+                    return DataOrError(response);
 
                 Logger.Information("Групповая отправка прошла успешно. Отправлены слудующие заказы: {@Orders}", orders.Select(item => new { orderId = item.Id, item.Number }));
 
@@ -162,7 +162,7 @@ namespace Clients.EvbeNor.Clients
                 {
                     var request = new RestRequest(string.Format(ApiGuestPath, orderId), Method.Patch).AddJsonBody(new { phone }, "application/json");
                     var response = RestClient.Execute<SetGuestResponse>(request, Logger);
-                    return response.Data ?? new SetGuestResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
+                    return DataOrError(response);
                 }
                 return new SetGuestResponse
                 {
@@ -188,7 +188,7 @@ namespace Clients.EvbeNor.Clients
 
                 var request = new RestRequest("api/v1/plugins/orders/max_sum", Method.Post).AddJsonBody(new { order_id = orderId, max_sum = maxSum }, "application/json");
                 var response = RestClient.Execute<SetBonusLimitResponse>(request, Logger);
-                return response.Data ?? new SetBonusLimitResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
+                return DataOrError(response);
             }
             catch (Exception exception)
             {
@@ -216,6 +216,12 @@ namespace Clients.EvbeNor.Clients
                     ErrorMessage = exception.Message
                 };
             }
+        }
+
+        /// <summary> Данные ответа сервера или, если их нет, ответ с ошибкой запроса </summary>
+        private static T DataOrError<T>(RestResponse<T> response) where T : ResponseBase, new()
+        {
+            return response.Data ?? new T { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.Content }) };
         }
 
         private string GetPhoneFromOrder(IOrder order, IOperationService operationService)
