@@ -1,5 +1,5 @@
 // Replacement for the EvbeNor cloud, which can't be had here: the REST API and the ActionCable web socket
-// that the clients in 001_ClientsEvbeNor talk to, on one port, keeping what they send in memory.
+// that the clients in Clients.EvbeNor talk to, on one port, keeping what they send in memory.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

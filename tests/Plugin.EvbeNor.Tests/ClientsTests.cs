@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Plugin.EvbeNor.Tests
 {
-    /// <summary> The clients of 001_ClientsEvbeNor against the in-process EvbeNor server replacement. </summary>
+    /// <summary> The clients of Clients.EvbeNor against the in-process EvbeNor server replacement. </summary>
     public class ClientsTests : IDisposable
     {
         private readonly InMemoryHost _host = TestHost.Setup();
