@@ -17,7 +17,7 @@ namespace Clients.EvbeNor.Authenticators
         private const string ContentTypeHeaderName = "Content-type";
 
         /// <summary> Заголовок, обозначающий формат контента </summary>
-        private const string ContentTypeHeaderKey = "application/json";
+        private const string ContentTypeHeaderValue = "application/json";
 
         /// <summary> Функция для логгирования </summary>
         private readonly ILogger Logger;
@@ -49,7 +49,7 @@ namespace Clients.EvbeNor.Authenticators
         /// <summary> Добавить заголовки EvbeNor в запрос </summary>
         public RestRequest AddEvbeNorHeaders(RestRequest request, IEvbeNorSettings settings)
         {
-            return request.AddOrUpdateHeader(AuthorizationHeaderName, settings.AuthToken).AddOrUpdateHeader(ContentTypeHeaderName, ContentTypeHeaderKey);
+            return request.AddOrUpdateHeader(AuthorizationHeaderName, settings.AuthToken).AddOrUpdateHeader(ContentTypeHeaderName, ContentTypeHeaderValue);
         }
     }
 }

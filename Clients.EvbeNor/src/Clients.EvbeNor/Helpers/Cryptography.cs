@@ -47,11 +47,11 @@ namespace Clients.EvbeNor.Helpers
 
                 using (var decryptor = aes.CreateDecryptor(aes.Key, aes.IV))
                 {
-                    using (var msEncrypt = new MemoryStream(raw))
-                    using (var csEncrypt = new CryptoStream(msEncrypt, decryptor, CryptoStreamMode.Read))
-                    using (var srEncrypt = new StreamReader(csEncrypt))
+                    using (var msDecrypt = new MemoryStream(raw))
+                    using (var csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
+                    using (var srDecrypt = new StreamReader(csDecrypt))
                     {
-                        decrypted = srEncrypt.ReadToEnd();
+                        decrypted = srDecrypt.ReadToEnd();
                     }
                 }
 

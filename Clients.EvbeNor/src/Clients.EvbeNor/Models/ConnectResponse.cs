@@ -24,9 +24,9 @@ namespace Clients.EvbeNor.Models
                 {
                     if (!string.IsNullOrWhiteSpace(CredentialsString))
                     {
-                        var decrytedString = Cryptography.Decrypt(CredentialsString, Key.Split(':')[0],
+                        var decryptedString = Cryptography.Decrypt(CredentialsString, Key.Split(':')[0],
                             Key.Split(':')[1]);
-                        return JsonConvert.DeserializeObject<Credentials>(decrytedString);
+                        return JsonConvert.DeserializeObject<Credentials>(decryptedString);
                     }
 
                     return PosCredentials;

@@ -126,11 +126,11 @@ namespace Plugin.EvbeNor.App.Serialization
                 throw new ArgumentNullException(nameof(serializer));
             }
 
-            var gustsToSerialize = source.Guests != null && source.Guests.Any()
+            var guestsToSerialize = source.Guests != null && source.Guests.Any()
                 ? source.Guests
                 : Enumerable.Empty<IOrderGuestItem>().ToList();
 
-            token["Guests"] = JArray.FromObject(gustsToSerialize, serializer);
+            token["Guests"] = JArray.FromObject(guestsToSerialize, serializer);
         }
 
         private static void NormalizeBitFields(JObject token, IOrder order, JsonSerializer serializer)
