@@ -146,7 +146,7 @@ namespace Clients.EvbeNor.Clients
                 {"args", args},
             });
 
-            var name = JsonConvert.SerializeObject(new Dictionary<string, string>
+            var identifier = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 {"channel", PluginMonitorChannelName}
             });
@@ -154,7 +154,7 @@ namespace Clients.EvbeNor.Clients
             var msg = new Dictionary<string, string>
             {
                 {"command", MessageCommandName},
-                {"identifier", name},
+                {"identifier", identifier},
                 {"data", data},
             };
 
@@ -176,7 +176,7 @@ namespace Clients.EvbeNor.Clients
                 {"args", argsData},
             });
 
-            var name = JsonConvert.SerializeObject(new Dictionary<string, string>
+            var identifier = JsonConvert.SerializeObject(new Dictionary<string, string>
             {
                 {"channel", PluginMonitorChannelName}
             });
@@ -184,7 +184,7 @@ namespace Clients.EvbeNor.Clients
             var msg = new Dictionary<string, string>
             {
                 {"command", MessageCommandName},
-                {"identifier", name},
+                {"identifier", identifier},
                 {"data", data}
             };
 
@@ -224,13 +224,13 @@ namespace Clients.EvbeNor.Clients
             });
         }
 
-        private void HandlerCommand(string data)
+        private void HandleCommand(string data)
         {
             try
             {
                 data = ClearRawData(data);
 
-                if ((data.Contains("get_orders")))
+                if (data.Contains("get_orders"))
                 {
                     _logger.Information("Команда была намеренно проигнорирована. {Data}", data);
                     return;
@@ -321,7 +321,7 @@ namespace Clients.EvbeNor.Clients
 
         private void OnMessage(object sender, MessageEventArgs e)
         {
-            HandlerCommand(e.Data);
+            HandleCommand(e.Data);
         }
 
         private void OnClose(object sender, CloseEventArgs e)
