@@ -161,8 +161,7 @@ namespace Clients.EvbeNor.Clients
                 if (!string.IsNullOrWhiteSpace(phone))
                 {
                     var request = new RestRequest(string.Format(ApiGuestPath, orderId), Method.Patch).AddJsonBody(new { phone }, "application/json");
-                    var response = RestClient.Execute<SetGuestResponse>(request, Logger);
-                    return DataOrError(response);
+                    return DataOrError(RestClient.Execute<SetGuestResponse>(request, Logger));
                 }
                 return new SetGuestResponse
                 {
@@ -187,8 +186,7 @@ namespace Clients.EvbeNor.Clients
                     return new SetBonusLimitResponse() { Errors = new ReadOnlyCollection<string>(new List<string> { "Max sum must be greater than zero" }) };
 
                 var request = new RestRequest("api/v1/plugins/orders/max_sum", Method.Post).AddJsonBody(new { order_id = orderId, max_sum = maxSum }, "application/json");
-                var response = RestClient.Execute<SetBonusLimitResponse>(request, Logger);
-                return DataOrError(response);
+                return DataOrError(RestClient.Execute<SetBonusLimitResponse>(request, Logger));
             }
             catch (Exception exception)
             {
